@@ -25,12 +25,15 @@ namespace Valvobex.Utilites
 
             try
             {
-                ManagementObjectSearcher deviceList = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName");
+                using (ManagementObjectSearcher deviceList = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName"))
+                using (ManagementObjectCollection queryObjects = deviceList.Get())
+                {
+                    foreach (ManagementObject queryObject in queryObjects)
+                        using (queryObject)
+                            availablePorts.Add(queryObject["PortName"].ToString().Insert(3, " "));
 
-                foreach (ManagementObject queryObject in deviceList.Get())
-                    availablePorts.Add(queryObject["PortName"].ToString().Insert(3, " "));
-
-                return availablePorts;
+                    return availablePorts;
+                }
             }
             catch (Exception)
             {

@@ -382,7 +382,7 @@ namespace BrineRen
             {
                 statusBarUpdate("Status:\t" + text.Replace("\r", ""), true, Brushes.WhiteSmoke);
             }
-            else if (text.Contains("$data") || text.Contains("$rd-data"))
+            else if (text.Contains("$data") || text.Contains("$rd-data") || (isGetAllData && !string.IsNullOrEmpty(strBuffer)))
             {
                 tokenizeData = text.Split('\n');
                 
@@ -393,7 +393,11 @@ namespace BrineRen
                         if (isGetAllData)
                         {
                             tkIsClean = tokenizeData[i].Split(',');
-                            if (tkIsClean.Length == 11)
+                            if (i == tokenizeData.Length - 1) //the line may go on in the next read
+                            {
+                                strBuffer = tokenizeData[i];
+                            }
+                            else if (tkIsClean.Length == 11)
                             {
                                 gridPopulate(tkIsClean[0].Trim(), tkIsClean[1].Trim(), tkIsClean[2].Trim(), tkIsClean[3].Trim(), tkIsClean[4].Trim(), tkIsClean[5].Trim(),
                                      tkIsClean[6].Trim(), tkIsClean[7].Trim(), tkIsClean[8].Trim(), tkIsClean[9].Trim(), tkIsClean[10].Trim());
@@ -422,7 +426,7 @@ namespace BrineRen
                             strBuffer = tokenizeData[i];
                         }
 
-                        if (tokenizeData[i].Contains("$rd-data") && tokenizeData[i].Length > 10)
+                        if ((tokenizeData[i].Contains("$rd-data") || tokenizeData[i].Contains("$data")) && tokenizeData[i].Length > 10)
                         {
                             tkIsClean = tokenizeData[i].Split(',');
                             if (tkIsClean.Length == 11)
@@ -579,7 +583,7 @@ namespace BrineRen
             {
                 myStreamWriter.WriteLine(BrineRenBusiness.TABLE_CALC_COLUMN_EXPLAINATIONS);
                 myStreamWriter.WriteLine(BrineRenBusiness.TABLE_CALC_COLUMN_TITLES);
-                for (int i = 0; i < lstGridCloneCleaned.Count; i++)
+                for (int i = 0; i < lstGridCloneCleaned.Count && calcTemp[i, 14] != null; i++)
                 {
                     myStreamWriter.WriteLine(calcTemp[i, 14].Replace('/', '-').ToString() + ","
                                     + String.Format(strFormatEightDigitsAfterDecimal, (Convert.ToDecimal(calcTemp[i, 0]))) + ","
@@ -665,7 +669,11 @@ namespace BrineRen
 
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                LogIncompleteData(comm + "," + time + "," + date + "," + raw_sensor + "," + flow_sensor + "," + flow_level + "," + sensor_gain + ","
+                    + wa + "," + five_ec + "," + ec_value + "," + fault);
+            }
         }
 
         /// <summary>
@@ -948,6 +956,7 @@ namespace BrineRen
             catch (Exception ex)
             {
                 statusBarUpdate(ex.Message, false, Brushes.Blue);
+                throw;
             }
             return calculationTable;
         }
@@ -1272,14 +1281,12 @@ namespace BrineRen
 
         private void chartInitYXSeries(LineSeries2D ls, int min, int max)
         {
-            xyds = new XYDiagram2D();
+            xyds = (XYDiagram2D)chartingAirTec.Diagram;
             xyds.AxisY = new AxisY2D();
 
             xyds.AxisY.Range = new AxisRange();
             xyds.AxisY.Range.MinValue = min;
             xyds.AxisY.Range.MaxValue = max;
-
-            xyds.Series.Add(ls);
         }
 
         /// <summary>
@@ -1329,7 +1336,7 @@ namespace BrineRen
             lss.Points.Clear();
             string formatted_date;
 
-            for (int i = 0; i < calculationTable.GetLength(0); i++)
+            for (int i = 0; i < calculationTable.GetLength(0) && calculationTable[i, 14] != null; i++)
             {
                 formatted_date = calculationTable[i, 14];
                 this_val_string = string.Format("{0:0.00}", Convert.ToDouble(calculationTable[i, index_chart]));
@@ -1437,8 +1444,10 @@ namespace BrineRen
                     return false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Error reading and erasing stored data\n" + ex.Message.ToString(),
+                                       "Error:", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
         }
@@ -1451,6 +1460,10 @@ namespace BrineRen
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Input,
                     new Action(() =>
                     {
+                        if (aTimer != null)
+                        {
+                            aTimer.Enabled = false;
+                        }
                         aTimer = new Timer();
                         if (!isDataForCharting)
                         {
@@ -1526,7 +1539,7 @@ namespace BrineRen
                             continue;
                         }
                     }
-                } while (result <= 0);
+                } while (result <= 0 && !new_val.Equals(previous_val));
 
                 // if new value entered is different than previous value, update file
                 if (!previous_val.Equals(new_val))
@@ -1844,7 +1857,7 @@ namespace BrineRen
             {
                 isGetAllData = false; //only status commands
                 serialPortOpenRecieve(cmbPortNames.Text); //manage status bar too
-                cmbPortNames.IsEnabled = false;
+                cmbPortNames.IsEnabled = !isConnected;
             }
             else
             {
@@ -2262,6 +2275,12 @@ namespace BrineRen
 
         private void chkExportData_Click(object sender, RoutedEventArgs e)
         {
+            if (spRecieve == null || !spRecieve.IsOpen)
+            {
+                MessageBox.Show("The COM port is currently closed.\n", "Port closed:",
+                                               MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
             MessageBoxResult result = MessageBox.Show("OK to continue", "Confirmation:", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
             if (result == MessageBoxResult.Yes)
             {
@@ -2339,7 +2358,10 @@ namespace BrineRen
                     }
 
                     statusBarUpdate("Saving calculation data to file...", false, Brushes.Yellow, true);
-                    saveToFileCalculationTable(array_calculated_data);
+                    if (lstGridCloneCleaned.Count > 2)
+                    {
+                        saveToFileCalculationTable(array_calculated_data);
+                    }
 
                     statusBarUpdate("Filename:  " + dialog.SafeFileName, false, Brushes.White);
                 }
@@ -2382,7 +2404,7 @@ namespace BrineRen
         {
             try
             {
-                decimal converted = Convert.ToDecimal(mine_conversion_factor);
+                decimal converted = Convert.ToDecimal(((TextBox)sender).Text);
                 if (converted <= 0)
                 {
                     throw new Exception();
