@@ -760,17 +760,16 @@ namespace BrineRen
                     int row = 0;
                     Decimal? voltage;
                     Decimal? scale;
-                    Decimal? soop;
+                    Decimal? negativeLogScale;
                     Decimal? evalRes;
-                    Decimal? y15m;
-                    Decimal? y15 = null;
-                    Decimal? x1 = null;
-                    Decimal? y2 = null;
-                    Decimal? x3 = null;
-                    Decimal? x2 = null;
-                    Decimal? y10 = null;
+                    Decimal? ecMass = null;
+                    Decimal? ecTwa = null;
+                    Decimal? tcTwa = null;
+                    Decimal? ecFivePoint = null;
+                    Decimal? ecTenPoint = null;
+                    Decimal? ecFifteenPoint = null;
                     Decimal? ecShiftWeighted = null;
-                    Decimal? y5 = null;
+                    Decimal? tcFivePoint = null;
                     Decimal? tcTenPoint = null;
                     Decimal? tcFifteenPoint = null;
                     Decimal? tcShiftWeighted = null;
@@ -811,79 +810,78 @@ namespace BrineRen
                             }
                             if (scale.Equals(new Decimal(0)))
                             {
-                                soop = new Decimal(0);
+                                negativeLogScale = new Decimal(0);
                             }
                             else
                             {
-                                soop = ((Decimal)(-System.Math.Log10((System.Double)scale)));
+                                negativeLogScale = (Decimal)(-Math.Log10((double)scale));
                             }
 
-                            if (!(soop.Equals(null)))
+                            if (!(negativeLogScale.Equals(null)))
                             {
-                                y15m = soop * new Decimal(217);
-                                y15 = Convert.ToDecimal(y15m);
+                                ecMass = negativeLogScale * new Decimal(217);
                             }
-                            if (!(y15.Equals(null)))
+                            if (!(ecMass.Equals(null)))
                             {
-                                if (y15 < new Decimal(0))
+                                if (ecMass < new Decimal(0))
                                 {
-                                    y15 = new Decimal(0);
+                                    ecMass = new Decimal(0);
                                 }
                             }
                             else
                             {
-                                y15 = new Decimal(0);
+                                ecMass = new Decimal(0);
                             }
 
-                            evalRes = (y15 / (new Decimal(480) * Convert.ToDecimal(flow_rate)));
-                            x1 = (evalRes * 1000);
+                            evalRes = (ecMass / (new Decimal(480) * Convert.ToDecimal(flow_rate)));
+                            ecTwa = (evalRes * 1000);
 
                             // 5-point
-                            if (row == 5 && !y15.Equals(null) && y15 > 0)
+                            if (row == 5 && !ecMass.Equals(null) && ecMass > 0)
                             {
-                                evalRes = y15 / (new Decimal(5) * Convert.ToDecimal(flow_rate));
-                                x3 = (evalRes * 1000);
+                                evalRes = ecMass / (new Decimal(5) * Convert.ToDecimal(flow_rate));
+                                ecFivePoint = (evalRes * 1000);
                             }
-                            else if (row > 5 && !y15.Equals(null) && (y15 - Convert.ToDecimal(calculationTable[row - 5, 3])) > 0)
+                            else if (row > 5 && !ecMass.Equals(null) && (ecMass - Convert.ToDecimal(calculationTable[row - 5, 3])) > 0)
                             {
-                                evalRes = (y15 - Convert.ToDecimal(calculationTable[row - 5, 3])) / (new Decimal(5) * Convert.ToDecimal(flow_rate));
-                                x3 = (evalRes * 1000);
+                                evalRes = (ecMass - Convert.ToDecimal(calculationTable[row - 5, 3])) / (new Decimal(5) * Convert.ToDecimal(flow_rate));
+                                ecFivePoint = (evalRes * 1000);
                             }
                             else
                             {
-                                x3 = new Decimal(0);
+                                ecFivePoint = new Decimal(0);
                             }
 
                             // 10-point
-                            if (row == 10 && !y15.Equals(null) && y15 > 0)
+                            if (row == 10 && !ecMass.Equals(null) && ecMass > 0)
                             {
-                                evalRes = (y15 / (new Decimal(10) * Convert.ToDecimal(flow_rate)));
-                                x2 = (evalRes * new Decimal(1000));
+                                evalRes = (ecMass / (new Decimal(10) * Convert.ToDecimal(flow_rate)));
+                                ecTenPoint = (evalRes * new Decimal(1000));
                             }
-                            else if (row > 10 && !y15.Equals(null) && (y15 - Convert.ToDecimal(calculationTable[row - 10, 3])) > 0)
+                            else if (row > 10 && !ecMass.Equals(null) && (ecMass - Convert.ToDecimal(calculationTable[row - 10, 3])) > 0)
                             {
-                                evalRes = (y15 - Convert.ToDecimal(calculationTable[row - 10, 3])) / (new Decimal(10) * Convert.ToDecimal(flow_rate));
-                                x2 = (evalRes * new Decimal(1000));
+                                evalRes = (ecMass - Convert.ToDecimal(calculationTable[row - 10, 3])) / (new Decimal(10) * Convert.ToDecimal(flow_rate));
+                                ecTenPoint = (evalRes * new Decimal(1000));
                             }
                             else
                             {
-                                x2 = new Decimal(0);
+                                ecTenPoint = new Decimal(0);
                             }
 
                             // 15-point
-                            if (row == 15 && !y15.Equals(null) && y15 > 0)
+                            if (row == 15 && !ecMass.Equals(null) && ecMass > 0)
                             {
-                                evalRes = (y15 / (new Decimal(15) * Convert.ToDecimal(flow_rate)));
-                                y10 = (evalRes * new Decimal(1000));
+                                evalRes = (ecMass / (new Decimal(15) * Convert.ToDecimal(flow_rate)));
+                                ecFifteenPoint = (evalRes * new Decimal(1000));
                             }
-                            else if (row > 15 && !y15.Equals(null) && (y15 - Convert.ToDecimal(calculationTable[row - 15, 3])) > 0)
+                            else if (row > 15 && !ecMass.Equals(null) && (ecMass - Convert.ToDecimal(calculationTable[row - 15, 3])) > 0)
                             {
-                                evalRes = (y15 - Convert.ToDecimal(calculationTable[row - 15, 3])) / (new Decimal(15) * Convert.ToDecimal(flow_rate));
-                                y10 = (evalRes * new Decimal(1000));
+                                evalRes = (ecMass - Convert.ToDecimal(calculationTable[row - 15, 3])) / (new Decimal(15) * Convert.ToDecimal(flow_rate));
+                                ecFifteenPoint = (evalRes * new Decimal(1000));
                             }
                             else
                             {
-                                y10 = new Decimal(0);
+                                ecFifteenPoint = new Decimal(0);
                             }
 
                             if (!DateTime.TryParseExact(tkClonedData[2] + " " + tkClonedData[1], strFormatDateTime, culture, DateTimeStyles.None, out final))
@@ -892,9 +890,9 @@ namespace BrineRen
                             }
                             TimeSpan ts = TimeSpan.FromMinutes((final.Subtract(curr)).TotalMinutes); //9hr =540, 1440
 
-                            if (row > 0 && !(y15.Equals(null) || y15 == new Decimal(0)))
+                            if (row > 0 && !(ecMass.Equals(null) || ecMass == new Decimal(0)))
                             {
-                                evalRes = y15 / Convert.ToDecimal((ts.TotalDays * 1440) * flow_rate);
+                                evalRes = ecMass / Convert.ToDecimal((ts.TotalDays * 1440) * flow_rate);
                                 ecShiftWeighted = (evalRes * new Decimal(1000));
                             }
                             else
@@ -902,24 +900,24 @@ namespace BrineRen
                                 ecShiftWeighted = new Decimal(0);
                             }
                             //Update table
-                            if (x1.HasValue)
+                            if (ecTwa.HasValue)
                             {
-                                y2 = (x1 * mine_conversion_factor);
+                                tcTwa = (ecTwa * mine_conversion_factor);
                             }
-                            else { y2 = new Decimal(0); }
-                            if (row > 1 && x3.HasValue)
+                            else { tcTwa = new Decimal(0); }
+                            if (row > 1 && ecFivePoint.HasValue)
                             {
-                                y5 = (x3 * mine_conversion_factor);
+                                tcFivePoint = (ecFivePoint * mine_conversion_factor);
                             }
-                            else { y5 = new Decimal(0); }
-                            if (row > 1 && x2.HasValue)
+                            else { tcFivePoint = new Decimal(0); }
+                            if (row > 1 && ecTenPoint.HasValue)
                             {
-                                tcTenPoint = (x2 * mine_conversion_factor);
+                                tcTenPoint = (ecTenPoint * mine_conversion_factor);
                             }
                             else { tcTenPoint = new Decimal(0); }
-                            if (row > 1 && y10.HasValue)
+                            if (row > 1 && ecFifteenPoint.HasValue)
                             {
-                                tcFifteenPoint = (y10 * mine_conversion_factor);
+                                tcFifteenPoint = (ecFifteenPoint * mine_conversion_factor);
                             }
                             else { tcFifteenPoint = new Decimal(0); }
                             if (row > 0 && ecShiftWeighted.HasValue)
@@ -930,15 +928,15 @@ namespace BrineRen
 
                             calculationTable[row, 0] = (voltage).ToString();
                             calculationTable[row, 1] = (string.Format(strFormatEightDigitsAfterDecimal, scale));
-                            calculationTable[row, 2] = (string.Format(strFormatEightDigitsAfterDecimal, soop));
-                            calculationTable[row, 3] = (string.Format(strFormatEightDigitsAfterDecimal, y15));
-                            calculationTable[row, 4] = (string.Format(strFormatEightDigitsAfterDecimal, x1));
-                            calculationTable[row, 5] = (string.Format(strFormatEightDigitsAfterDecimal, x3));
-                            calculationTable[row, 6] = (string.Format(strFormatEightDigitsAfterDecimal, x2));
-                            calculationTable[row, 7] = (string.Format(strFormatEightDigitsAfterDecimal, y10));
+                            calculationTable[row, 2] = (string.Format(strFormatEightDigitsAfterDecimal, negativeLogScale));
+                            calculationTable[row, 3] = (string.Format(strFormatEightDigitsAfterDecimal, ecMass));
+                            calculationTable[row, 4] = (string.Format(strFormatEightDigitsAfterDecimal, ecTwa));
+                            calculationTable[row, 5] = (string.Format(strFormatEightDigitsAfterDecimal, ecFivePoint));
+                            calculationTable[row, 6] = (string.Format(strFormatEightDigitsAfterDecimal, ecTenPoint));
+                            calculationTable[row, 7] = (string.Format(strFormatEightDigitsAfterDecimal, ecFifteenPoint));
                             calculationTable[row, 8] = (string.Format(strFormatEightDigitsAfterDecimal, ecShiftWeighted));
-                            calculationTable[row, 9] = (string.Format(strFormatEightDigitsAfterDecimal, y2));
-                            calculationTable[row, 10] = (string.Format(strFormatEightDigitsAfterDecimal, y5));
+                            calculationTable[row, 9] = (string.Format(strFormatEightDigitsAfterDecimal, tcTwa));
+                            calculationTable[row, 10] = (string.Format(strFormatEightDigitsAfterDecimal, tcFivePoint));
                             calculationTable[row, 11] = (string.Format(strFormatEightDigitsAfterDecimal, tcTenPoint));
                             calculationTable[row, 12] = (string.Format(strFormatEightDigitsAfterDecimal, tcFifteenPoint));
                             calculationTable[row, 13] = (string.Format(strFormatEightDigitsAfterDecimal, tcShiftWeighted));
@@ -974,16 +972,15 @@ namespace BrineRen
                 int row = 0;
                 Decimal? volts;
                 Decimal? scale;
-                Decimal? x1 = null;
+                Decimal? ecTwa = null;
                 Decimal? evalRes;
-                Decimal? x3 = null;
-                Decimal? y15 = null;
-                Decimal? y15m;
+                Decimal? ecFivePoint = null;
+                Decimal? ecMass = null;
                 Decimal? ecShiftWeighted = null;
 
-                Decimal? y10 = null;
-                Decimal? x2 = null;
-                Decimal? soop;
+                Decimal? ecFifteenPoint = null;
+                Decimal? ecTenPoint = null;
+                Decimal? negativeLogScale;
 
                 DateTime curr = DateTime.Now;
                 DateTime final;
@@ -1024,27 +1021,26 @@ namespace BrineRen
 
                         if (scale.Equals(new Decimal(0)))
                         {
-                            soop = new Decimal(0);
+                            negativeLogScale = new Decimal(0);
                         }
                         else
                         {
-                            soop = ((Decimal)(-System.Math.Log10((System.Double)scale)));
+                            negativeLogScale = (Decimal)(-Math.Log10((double)scale));
                         }
 
-                        if (!(soop.Equals(null)))
+                        if (!(negativeLogScale.Equals(null)))
                         {
-                            y15m = soop * new Decimal(217);
-                            y15 = Convert.ToDecimal(y15m);
+                            ecMass = negativeLogScale * new Decimal(217);
                         }
-                        if (!(y15.Equals(null)))
+                        if (!(ecMass.Equals(null)))
                         {
-                            evalRes = (y15 / (new Decimal(480) * Convert.ToDecimal(flow_rate)));
-                            x1 = (evalRes * 1000);
+                            evalRes = (ecMass / (new Decimal(480) * Convert.ToDecimal(flow_rate)));
+                            ecTwa = (evalRes * 1000);
                         }
 
-                        x3 = CalculateEC_FivePointFiveMin(row, flow_rate, y15);
-                        x2 = CalculateEC_TenPointFiveMin(row, flow_rate, y15);
-                        y10 = CalculateEC_FifteenPointFiveMin(row, flow_rate, y15);
+                        ecFivePoint = CalculateEC_FivePointFiveMin(row, flow_rate, ecMass);
+                        ecTenPoint = CalculateEC_TenPointFiveMin(row, flow_rate, ecMass);
+                        ecFifteenPoint = CalculateEC_FifteenPointFiveMin(row, flow_rate, ecMass);
 
                         if (!DateTime.TryParseExact(tkClonedData[2] + " " + tkClonedData[1], strFormatDateTime, culture, DateTimeStyles.None, out final))
                         {
@@ -1053,20 +1049,20 @@ namespace BrineRen
 
                         ts = TimeSpan.FromMinutes((final.Subtract(curr)).TotalMinutes); //9hr =540, 1440
 
-                        CalculateEC_ShiftWeightedFiveMin(row, flow_rate, y15, ref ecShiftWeighted, ref ts);
+                        CalculateEC_ShiftWeightedFiveMin(row, flow_rate, ecMass, ref ecShiftWeighted, ref ts);
                         calculationTable[row, 0] = (volts).ToString();
                         calculationTable[row, 1] = (string.Format(strFormatEightDigitsAfterDecimal, scale));
-                        calculationTable[row, 2] = (string.Format(strFormatEightDigitsAfterDecimal, soop));
-                        calculationTable[row, 3] = (string.Format(strFormatEightDigitsAfterDecimal, y15));
-                        calculationTable[row, 4] = (string.Format(strFormatEightDigitsAfterDecimal, x1));
-                        calculationTable[row, 5] = (string.Format(strFormatEightDigitsAfterDecimal, x3));
-                        calculationTable[row, 6] = (string.Format(strFormatEightDigitsAfterDecimal, x2));
-                        calculationTable[row, 7] = (string.Format(strFormatEightDigitsAfterDecimal, y10));
+                        calculationTable[row, 2] = (string.Format(strFormatEightDigitsAfterDecimal, negativeLogScale));
+                        calculationTable[row, 3] = (string.Format(strFormatEightDigitsAfterDecimal, ecMass));
+                        calculationTable[row, 4] = (string.Format(strFormatEightDigitsAfterDecimal, ecTwa));
+                        calculationTable[row, 5] = (string.Format(strFormatEightDigitsAfterDecimal, ecFivePoint));
+                        calculationTable[row, 6] = (string.Format(strFormatEightDigitsAfterDecimal, ecTenPoint));
+                        calculationTable[row, 7] = (string.Format(strFormatEightDigitsAfterDecimal, ecFifteenPoint));
                         calculationTable[row, 8] = (string.Format(strFormatEightDigitsAfterDecimal, ecShiftWeighted));
-                        calculationTable[row, 9] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_TwaFiveMin(x1))));
-                        calculationTable[row, 10] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_FivePointFiveMin(row, x3))));
-                        calculationTable[row, 11] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_TenPointFiveMin(row, x2))));
-                        calculationTable[row, 12] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_FifteenPointFiveMin(row, y10))));
+                        calculationTable[row, 9] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_TwaFiveMin(ecTwa))));
+                        calculationTable[row, 10] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_FivePointFiveMin(row, ecFivePoint))));
+                        calculationTable[row, 11] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_TenPointFiveMin(row, ecTenPoint))));
+                        calculationTable[row, 12] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_FifteenPointFiveMin(row, ecFifteenPoint))));
                         calculationTable[row, 13] = (string.Format(strFormatEightDigitsAfterDecimal, (CalculateTC_ShiftWeightedFiveMin(row, ecShiftWeighted))));
                         calculationTable[row, 14] = (tkClonedData[2] + " : " + tkClonedData[1]);
                         row++;
