@@ -454,13 +454,13 @@ namespace BrineRen
                     switch (tkIsClean.Length)
                     {
                         case 3:
-                            statusBarUpdate(tkIsClean[0].ToString() + " " + tkIsClean[1].ToString() + " " + tkIsClean[2].ToString(), false, Brushes.Yellow);
+                            statusBarUpdate(tkIsClean[0] + " " + tkIsClean[1] + " " + tkIsClean[2], false, Brushes.Yellow);
                             break;
                         case 2:
-                            statusBarUpdate(tkIsClean[0].ToString() + " " + tkIsClean[1].ToString(), false, Brushes.Yellow);
+                            statusBarUpdate(tkIsClean[0] + " " + tkIsClean[1], false, Brushes.Yellow);
                             break;
                         case 1:
-                            statusBarUpdate(tkIsClean[0].ToString(), false, Brushes.Yellow);
+                            statusBarUpdate(tkIsClean[0], false, Brushes.Yellow);
                             break;
                            
                     }                  
@@ -585,7 +585,7 @@ namespace BrineRen
                 myStreamWriter.WriteLine(BrineRenBusiness.TABLE_CALC_COLUMN_TITLES);
                 for (int i = 0; i < lstGridCloneCleaned.Count && calcTemp[i, 14] != null; i++)
                 {
-                    myStreamWriter.WriteLine(calcTemp[i, 14].Replace('/', '-').ToString() + ","
+                    myStreamWriter.WriteLine(calcTemp[i, 14].Replace('/', '-') + ","
                                     + String.Format(strFormatEightDigitsAfterDecimal, (Convert.ToDecimal(calcTemp[i, 0]))) + ","
                                     + String.Format(strFormatTwoDigitsAfterDecimal, (Convert.ToDecimal(calcTemp[i, 1]))) + ","
                                     + String.Format(strFormatTwoDigitsAfterDecimal, (Convert.ToDecimal(calcTemp[i, 2]))) + ","
@@ -1184,7 +1184,7 @@ namespace BrineRen
             {
                 if ((!(ec_filter == new Decimal(0))) && !(ec_filter.Equals(null)))
                 {
-                    ec_shift_weighted = (!ec_filter.HasValue) ? null : new Decimal?(ec_filter.Value / Convert.ToDecimal(((ts.TotalDays * 1440) * flow_rate))) * new Decimal(1000);
+                    ec_shift_weighted = ec_filter / Convert.ToDecimal(((ts.TotalDays * 1440) * flow_rate)) * new Decimal(1000);
                 }
                 else
                 {
@@ -1375,7 +1375,7 @@ namespace BrineRen
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error reading stored data\n" + ex.Message.ToString(),
+                MessageBox.Show("Error reading stored data\n" + ex.Message,
                                        "Error:", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -1442,7 +1442,7 @@ namespace BrineRen
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error reading and erasing stored data\n" + ex.Message.ToString(),
+                MessageBox.Show("Error reading and erasing stored data\n" + ex.Message,
                                        "Error:", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
@@ -1507,7 +1507,7 @@ namespace BrineRen
             }
             using (StreamReader sr = new StreamReader(file, true))
             {
-                previous_val = sr.ReadToEnd().ToString();
+                previous_val = sr.ReadToEnd();
                 if (string.IsNullOrEmpty(previous_val))
                 {
                     previous_val = "0.0";
@@ -1987,7 +1987,7 @@ namespace BrineRen
                 grpChartOptions.Margin = new Thickness(0, 115, 0, 0);
                 grpChartOptions.Height = 185;
 
-                rectOptions.Margin = new Thickness(0, (0 - 35), 0, 0);
+                rectOptions.Margin = new Thickness(0, -35, 0, 0);
                 rectOptions.Height = 310;
             }
             else
@@ -2540,7 +2540,7 @@ namespace BrineRen
 
                             DateTime dtPrevious = new DateTime();
                             DateTime dtNext = new DateTime();
-                            TimeSpan tsSampleRate = TimeSpan.Parse("00:00");
+                            TimeSpan tsSampleRate = TimeSpan.Zero;
                             while ((line = myStreamReader.ReadLine()) != null)
                             {
                                 if (row > 0)
@@ -2581,7 +2581,7 @@ namespace BrineRen
                                         }
                                         tsSampleRate = dtNext.Subtract(dtPrevious);
 
-                                        if (objRecordingSessionFile.lstRecordingSessions.Last().tsSampleRate == TimeSpan.Parse("00:00"))
+                                        if (objRecordingSessionFile.lstRecordingSessions.Last().tsSampleRate == TimeSpan.Zero)
                                         {
                                             objRecordingSessionFile.lstRecordingSessions.Last().tsSampleRate = tsSampleRate;
                                         }
@@ -2706,7 +2706,7 @@ namespace BrineRen
                         }
 
                         sampleRateText.Visibility = Visibility.Visible;
-                        sampleRateText.Text = Convert.ToString(string.Format("Sample Rate: {0}", iSampleRate));
+                        sampleRateText.Text = string.Format("Sample Rate: {0}", iSampleRate);
                     }
                     else
                     {
@@ -2725,7 +2725,7 @@ namespace BrineRen
                     }
 
                     sampleRateText.Visibility = Visibility.Visible;
-                    sampleRateText.Text = Convert.ToString(string.Format("Sample Rate: {0}", iSampleRate));
+                    sampleRateText.Text = string.Format("Sample Rate: {0}", iSampleRate);
                 }
             }
             catch
