@@ -69,7 +69,7 @@ namespace BrineRen
         private int gridRowCount;
 
         private DateTime calcTableTimeStamp = DateTime.Now.ToLocalTime();
-        private string tString = string.Empty; //strTableResult
+        private string strTableResult = string.Empty;
         private string strSafeFilename = string.Empty;
         private RecordingSessionFile objRecordingSessionFile = new RecordingSessionFile();
 
